@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.IO;
+
+namespace K3ServiceToolControler
+{
+    class CommonFunc
+    {
+        /// <summary>
+        /// The log folder is under the application directory. FileStream does not create it, so
+        /// logs are lost when it is missing.
+        /// </summary>
+        private static string exepath = AppDomain.CurrentDomain.BaseDirectory + "SysLoger";
+        private static object obj = new object();
+        
+        public static void Log(Exception ex)
+        {
+            // One file per local day, named yyyyMMdd.log.
+            string filename = Path.Combine(exepath, string.Format("{0}.log", DateTime.Now.ToString("yyyyMMdd")));
+            // Serializes appends from concurrent callers in this process.
+            lock (obj)
+            {
+                // Any I/O error is swallowed, so logging never throws to the caller.
+                try
+                {
+                    using (FileStream fs = new FileStream(filename, FileMode.Append, FileAccess.Write))
+                    {
+                        using (StreamWriter sw = new StreamWriter(fs, Encoding.UTF8))
+                        {
+                            sw.WriteLine("K3ServiceToolControler:" + DateTime.Now.ToString() + " , " + ex.Source + " , " + ex.TargetSite + " , " + ex.Message);
+                        }
+                    }
+                }
+                catch
+                {
+                }
+            }
+        }
+
+    }
+}

@@ -8,8 +8,7 @@ namespace K3ServiceToolControler
     class CommonFunc
     {
         /// <summary>
-        /// The log folder is under the application directory. FileStream does not create it, so
-        /// logs are lost when it is missing.
+        /// The log folder is under the application directory. Log creates it when it is missing.
         /// </summary>
         private static string exepath = AppDomain.CurrentDomain.BaseDirectory + "SysLoger";
         private static object obj = new object();
@@ -24,6 +23,7 @@ namespace K3ServiceToolControler
                 // Any I/O error is swallowed, so logging never throws to the caller.
                 try
                 {
+                    Directory.CreateDirectory(exepath);
                     using (FileStream fs = new FileStream(filename, FileMode.Append, FileAccess.Write))
                     {
                         using (StreamWriter sw = new StreamWriter(fs, Encoding.UTF8))

@@ -50,7 +50,7 @@ namespace K3ServiceToolControler
                 {
                     Process.Start(exePath + @"\Kingdee.DeskTool.exe");
                 }
-                int iLiveUpdate = Kingdee.DeskTool.Detector.Common.WinAPIHelper.FindWindow(null, LIVE_UPDATE_NAME);
+                int iLiveUpdate = FindWindow(null, LIVE_UPDATE_NAME);
                 if (iLiveUpdate == 0 && File.Exists(exePath + @"\K3ServiceUpdater.exe"))
                 {
                     Process.Start(exePath + @"\K3ServiceUpdater.exe");
@@ -62,8 +62,7 @@ namespace K3ServiceToolControler
             {
                 // Startup failures are only logged. If the throw comes before the timer is
                 // created, the form stays open.
-                Kingdee.DeskTool.Detector.Common.LogInfo.LogWriter("Controler", exc.Message.ToString() + "\r\n" +
-                    ((exc.InnerException == null) ? string.Empty : exc.InnerException.ToString()));
+                CommonFunc.Log(exc);
             }
         }
         

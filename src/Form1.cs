@@ -23,6 +23,7 @@ namespace K3ServiceToolControler
         /// </summary>
         public const int WM_COPYDATA = 74;
         private IContainer components = null;
+        private System.Threading.Timer timer;
 
         [DllImport("User32.dll", EntryPoint="FindWindow")]
         private static extern int FindWindow(string lpClassName, string lpWindowName);
@@ -55,15 +56,15 @@ namespace K3ServiceToolControler
                 {
                     Process.Start(exePath + @"\K3ServiceUpdater.exe");
                 }
-                // Fires at once, then every 3000 ms (0xbb8) on a thread-pool thread.
-                new System.Threading.Timer(new TimerCallback(this.timer_Elapsed), null, 0, 0xbb8);
             }
             catch (Exception exc)
             {
-                // Startup failures are only logged. If the throw comes before the timer is
-                // created, the form stays open.
+                // Startup failures are only logged; the timer below still starts.
                 CommonFunc.Log(exc);
             }
+            // Fires at once, then every 3000 ms (0xbb8) on a thread-pool thread. The field keeps
+            // the timer from being collected while the form waits.
+            this.timer = new System.Threading.Timer(new TimerCallback(this.timer_Elapsed), null, 0, 0xbb8);
         }
         
         private void timer_Elapsed(object obj)

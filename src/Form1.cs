@@ -100,15 +100,14 @@ namespace K3ServiceToolControler
                     // Byte count in Encoding.Default plus one for the terminating null, so "start"
                     // gives 6.
                     structure.cbData = Encoding.Default.GetBytes(strMsg).Length + 1;
-                    int wParam = 0;
-                    SendMessage(toWindowHandler, WM_COPYDATA, wParam, ref structure);
+                    SendMessage(toWindowHandler, WM_COPYDATA, 0, ref structure);
                 }
             }
         }
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && ((this.components != null)))
+            if (disposing && (this.components != null))
             {
                 this.components.Dispose();
             }

@@ -62,9 +62,9 @@ namespace K3ServiceToolControler
                 // Startup failures are only logged; the timer below still starts.
                 CommonFunc.Log(exc);
             }
-            // Fires at once, then every 3000 ms (0xbb8) on a thread-pool thread. The field keeps
+            // Fires at once, then every 3000 ms on a thread-pool thread. The field keeps
             // the timer from being collected while the form waits.
-            this.timer = new System.Threading.Timer(new TimerCallback(this.timer_Elapsed), null, 0, 0xbb8);
+            this.timer = new System.Threading.Timer(new TimerCallback(this.timer_Elapsed), null, 0, 3000);
         }
         
         private void timer_Elapsed(object obj)
@@ -119,7 +119,7 @@ namespace K3ServiceToolControler
             base.SuspendLayout();
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x10, 3);
+            base.ClientSize = new Size(16, 3);
             base.FormBorderStyle = FormBorderStyle.SizableToolWindow;
             base.Icon = (Icon)resources.GetObject("$this.Icon");
             base.Name = "Form1";

@@ -8,10 +8,10 @@ namespace K3ServiceToolControler.Tests
     using Xunit;
 
     /// <summary>
-    /// The jobs of the launcher, run through the built exe and the stand-ins beside it on the X
+    /// What the launcher does, run through the built exe and the stand-ins beside it on the X
     /// display. One class, so the tests that share the display run one after another.
     /// </summary>
-    public class JobTests
+    public class LauncherTests
     {
         private const string COPYDATA_START = "Msg=74 wParam=0 dwData=0 cbData=6 lpData=start";
 
